@@ -22,6 +22,7 @@ namespace SmartControls
 		private System.Windows.Forms.Label label4;
 		private System.Windows.Forms.Button Stop;
 		private System.Windows.Forms.Button PollResponseTest;
+		private System.Windows.Forms.Button PollResponseTest_Large;
 		private System.Windows.Forms.Label label3;
 		private System.Windows.Forms.Label MissedResponses;
 		private System.Windows.Forms.Label Responses;
@@ -73,6 +74,7 @@ namespace SmartControls
 			this.label4 = new System.Windows.Forms.Label();
 			this.Stop = new System.Windows.Forms.Button();
 			this.PollResponseTest = new System.Windows.Forms.Button();
+			this.PollResponseTest_Large = new System.Windows.Forms.Button();
 			this.label3 = new System.Windows.Forms.Label();
 			this.MissedResponses = new System.Windows.Forms.Label();
 			this.Responses = new System.Windows.Forms.Label();
@@ -157,6 +159,15 @@ namespace SmartControls
 			this.toolTip1.SetToolTip(this.PollResponseTest, "Start Poll/Response loop to measure response delay");
 			this.PollResponseTest.Click += new System.EventHandler(this.PollResponseTest_Click);
 			// 
+			// PollResponseTest_Large
+			// 
+			this.PollResponseTest_Large.Location = new System.Drawing.Point(72, 8);
+			this.PollResponseTest_Large.Name = "PollResponseTest_Large";
+			this.PollResponseTest_Large.Size = new System.Drawing.Size(72, 24);
+			this.PollResponseTest_Large.TabIndex = 28;
+			this.PollResponseTest_Large.Text = "Large Poll";
+			this.PollResponseTest_Large.Click += new System.EventHandler(this.PollResponseTest_Large_Click);
+			// 
 			// label3
 			// 
 			this.label3.Location = new System.Drawing.Point(8, 88);
@@ -222,6 +233,7 @@ namespace SmartControls
 			this.Controls.Add(this.label4);
 			this.Controls.Add(this.Stop);
 			this.Controls.Add(this.PollResponseTest);
+			this.Controls.Add(this.PollResponseTest_Large);
 			this.Controls.Add(this.label3);
 			this.Controls.Add(this.MissedResponses);
 			this.Controls.Add(this.Responses);
@@ -248,10 +260,12 @@ namespace SmartControls
 		{
 			// The poll count is derived, not read, so Polls always equals Responses plus
 			// MissedResponses, e.g. 98 good + 2 bad = 100.
-			long NumPolls = mPollingLoop.GoodPolls + mPollingLoop.BadPolls;
+			// Each counter is read once, as the worker thread goes on counting meanwhile.
+			long GoodPolls = mPollingLoop.GoodPolls, BadPolls = mPollingLoop.BadPolls;
+			long NumPolls = GoodPolls + BadPolls;
 			Polls.Text = NumPolls.ToString();
-			Responses.Text = mPollingLoop.GoodPolls.ToString();
-			MissedResponses.Text = mPollingLoop.BadPolls.ToString();
+			Responses.Text = GoodPolls.ToString();
+			MissedResponses.Text = BadPolls.ToString();
 			// The "F" format shows fixed-point text with the current culture's default number of
 			// decimals.
 			RoundTrip.Text = mPollingLoop.AveRoundTripDelay.ToString("F");

@@ -79,7 +79,7 @@ namespace SmartControls
 			CRsiFingerReader fingerReader = null;
 			CRsiHandReader   handReader = null;
 
-            if (mReaderFamily == RSI_FAMILY.FK)
+            if (mReaderFamily == RSI_FAMILY.RSI_READER_FAMILY_FINGERKEY)
             {
                 fingerReader = new CRsiFingerReader();
                 network.Attach(fingerReader);
@@ -117,7 +117,7 @@ namespace SmartControls
 			// returns or times out.
 			while (!mDone)
 			{
-                if (mReaderFamily == RSI_FAMILY.FK)
+                if (mReaderFamily == RSI_FAMILY.RSI_READER_FAMILY_FINGERKEY)
                 {
 				    rsi_status = fingerReader.CmdGetStatus (finger_status);
                 }
