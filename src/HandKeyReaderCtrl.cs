@@ -571,8 +571,10 @@ namespace SmartControls
 			CRsiHandReader HandReader = new CRsiHandReader();
 			CRsiNetwork Network = new CRsiNetwork();
 
-			// A new RSI_READER_INFO replaces the old one on every click. Dispose only releases the
-			// latest instance.
+			// A new RSI_READER_INFO replaces the old one on every click, and the old one is
+			// released first.
+			if (mRdrInfo != null)
+				mRdrInfo.Dispose();
 			mRdrInfo = new RSI_READER_INFO();
 
 			// mConnType stays NONE when GetSelectedComHandle could not open a link, and then no
@@ -658,6 +660,11 @@ namespace SmartControls
 			{
 				Network.Detach(HandReader);
 				HandReader.Dispose();
+			}
+			if (FingerReader != null)
+			{
+				Network.Detach(FingerReader);
+				FingerReader.Dispose();
 			}
 			if (Network != null)
 				Network.Dispose();

@@ -112,7 +112,6 @@ namespace SmartControls
 			CRsiDataBank gotData = new CRsiDataBank ();
 			int rsi_status = 0;
 			
-			mDone = false;
 			// mDone is only checked between polls, so Stop takes effect once the current request
 			// returns or times out.
 			while (!mDone)
@@ -154,13 +153,14 @@ namespace SmartControls
 				if (mNumOfGoodPolls > 0)
 				{
 					// The first good poll seeds min and max with the elapsed total rather than the
-					// interval, so earlier failed polls count in that first value.
-					if (mNumOfGoodPolls == 1)
+					// interval, so earlier failed polls count in that first value. A failed poll
+					// leaves min and max alone.
+					if (mNumOfGoodPolls == 1 && rsi_status == 1)
 					{
 						mMinRoundTripDelay = round_trip_time;
 						mMaxRoundTripDelay = round_trip_time;
 					}
-					else
+					else if (rsi_status == 1)
 					{
 						if (mMinRoundTripDelay > current_interval)
 							mMinRoundTripDelay = current_interval;

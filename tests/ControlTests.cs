@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -232,6 +235,9 @@ namespace SmartControls.Tests
 				Assert.Equal(0, tester.BadPolls);
 				Assert.InRange(tester.AveRoundTripDelay, tester.MinRoundTripDelay, tester.MaxRoundTripDelay);
 			}
+			tester.Start(large);
+			tester.Stop();
+			Assert.True(tester.WaitForSync(5000));
 		}
 
 		[Fact]
@@ -245,6 +251,37 @@ namespace SmartControls.Tests
 			Assert.Equal(1, tester.BadPolls);
 			Assert.Equal(0, tester.GoodPolls);
 			Assert.Equal(0, tester.AveRoundTripDelay);
+		}
+
+		// A reader of the test's own on 127.0.0.2 answers the first polls, then stays silent.
+		[Theory]
+		[InlineData(1)]
+		[InlineData(2)]
+		public void TesterKeepsMissedPollsOutOfMinAndMax(int answered)
+		{
+			TcpListener listener = new TcpListener(IPAddress.Parse("127.0.0.2"), 3001);
+			listener.Start();
+			new Thread(() =>
+			{
+				using (TcpClient client = listener.AcceptTcpClient())
+				{
+					StreamReader reader = new StreamReader(client.GetStream());
+					StreamWriter writer = new StreamWriter(client.GetStream()) { AutoFlush = true };
+					for (int i = 0; i < answered; i++)
+						writer.WriteLine(reader.ReadLine() + " OK");
+					while (reader.ReadLine() != null) { }
+				}
+			}) { IsBackground = true }.Start();
+			PollResponseTester tester = new PollResponseTester("TCP", "COM3", 9600, 3, RSI_FAMILY.RSI_READER_FAMILY_HANDKEY, "127.0.0.2", PHONE);
+			tester.Start(false);
+			Thread.Sleep(3000);
+			tester.Stop();
+			bool stopped = tester.WaitForSync(5000);
+			listener.Stop();
+			Assert.True(stopped);
+			Assert.Equal(answered, tester.GoodPolls);
+			Assert.Equal(2, tester.BadPolls);
+			Assert.InRange(tester.MaxRoundTripDelay, tester.MinRoundTripDelay, 1000);
 		}
 
 		// Shows the example, which joins the controls as an owner does, and contacts the stand-in's
