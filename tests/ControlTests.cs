@@ -213,9 +213,9 @@ namespace SmartControls.Tests
 			Assert.Equal(RSI_FAMILY.RSI_READER_FAMILY_HANDKEY, ctrl.ReaderFamily);
 		}
 
-		static PollResponseTester Tester(string type, RSI_FAMILY family, byte address)
+		static PollResponseTester Tester(string type, RSI_FAMILY family, byte address, string ip = "127.0.0.1")
 		{
-			return new PollResponseTester(type, "COM3", 9600, address, family, "127.0.0.1", PHONE);
+			return new PollResponseTester(type, "COM3", 9600, address, family, ip, PHONE);
 		}
 
 		[Theory]
@@ -272,7 +272,7 @@ namespace SmartControls.Tests
 					while (reader.ReadLine() != null) { }
 				}
 			}) { IsBackground = true }.Start();
-			PollResponseTester tester = new PollResponseTester("TCP", "COM3", 9600, 3, RSI_FAMILY.RSI_READER_FAMILY_HANDKEY, "127.0.0.2", PHONE);
+			PollResponseTester tester = Tester("TCP", RSI_FAMILY.RSI_READER_FAMILY_HANDKEY, 3, "127.0.0.2");
 			tester.Start(false);
 			Thread.Sleep(3000);
 			tester.Stop();
