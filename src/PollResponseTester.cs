@@ -13,7 +13,7 @@ namespace SmartControls
 		uint	mBaudRate;
 		byte	mAddress;
 		bool	mDone;
-		bool    mIsLargePool;
+		bool    mIsLargePoll;
 		
 		long	mNumOfGoodPolls;
 		long	mNumOfBadPolls;
@@ -124,7 +124,7 @@ namespace SmartControls
                 {
 				   // The large poll asks for a data bank at offset 0 on every pass; finger readers
 				   // ignore it and always ask for status.
-				   if (mIsLargePool)
+				   if (mIsLargePoll)
 				   {
 					  rsi_status = handReader.CmdGetDataBank (offset, gotData);
 				   }
@@ -195,7 +195,7 @@ namespace SmartControls
 		public void Start (bool isLargePoll)
 		{
 			mDone = false;
-            mIsLargePool = isLargePoll;
+            mIsLargePoll = isLargePoll;
             StartPayload(mCompletionSignal, 0);
 		}
 
