@@ -652,7 +652,7 @@ namespace SmartControls
 			// never refers to a handle that has already been closed.
 			if (Network != null)
 			{
-				Network.SetCom((CRsiComHandle)null);
+				Network.SetCom(null);
 				if (CommHandle != null)
 					CommHandle.Dispose();
 			}

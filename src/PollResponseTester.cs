@@ -167,7 +167,7 @@ namespace SmartControls
 						if (mMaxRoundTripDelay < current_interval)
 							mMaxRoundTripDelay = current_interval;
 					}
-					mAveRoundTripDelay = (double) round_trip_time / (double) mNumOfGoodPolls;
+					mAveRoundTripDelay = (double) round_trip_time / mNumOfGoodPolls;
 				}
 			}
 			
