@@ -540,7 +540,7 @@ namespace SmartControls
 					MessageBox.Show(this, "Unable to ping reader.  Check cables, IP Address Settings, Subnet Mask and that Ethernet is enabled in the FingerKey reader.", "IP Ping Failure");
 					CommTCP.Dispose();
 				}
-				else if (CommTCP.Connect() != 1)
+				else if (CommTCP.Connect() != TRUE)
 				{
 					StatusBox.BackColor = Color.Tomato;
 					MessageBox.Show(this, "Unable to establish a TCP/IP connection to the reader.  Check cables, IP Address Settings, Subnet Mask and that Ethernet is enabled in the FingerKey reader.", "IP Connect Failure");
